@@ -50,14 +50,14 @@ public sealed class PlatformAudioIO : IAudioIO
             if (name.Contains("bluetooth") || name.Contains("hands-free") ||
                 name.Contains("airpod") || name.Contains("headset"))
             {
-                return preferHeadsetMic ? AudioRoute.BluetoothHfp : AudioRoute.Bluetooth;
+                return preferHeadsetMic ? AudioRoute.BluetoothHeadsetMic : AudioRoute.BluetoothListenPhoneMic;
             }
         }
         catch
         {
         }
         // Also reached when the second enumeration throws after headphones were already detected.
-        return AudioRoute.WiredHeadphones;
+        return AudioRoute.Wired;
     }
 
     public float InputPeak { get; private set; }

@@ -1,6 +1,8 @@
 using JustSing.ViewModels;
+#if WINDOWS
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Input;
+#endif
 
 namespace JustSing.Pages;
 
@@ -66,6 +68,7 @@ public partial class StudioPage : ContentPage
         }
     }
 
+#if WINDOWS
     protected override void OnHandlerChanged()
     {
         base.OnHandlerChanged();
@@ -96,4 +99,5 @@ public partial class StudioPage : ContentPage
             }
         };
     }
+#endif
 }

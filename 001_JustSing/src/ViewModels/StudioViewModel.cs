@@ -111,7 +111,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             _settings.UsePhoneMicrophone = value;
             // The stored route follows the switch, and RefreshRoute then loads the latency saved
             // for the route actually detected.
-            _settings.Route = value ? AudioRoute.AcousticMic : AudioRoute.WearableMic;
+            _settings.Route = value ? AudioRoute.BluetoothListenPhoneMic : AudioRoute.BluetoothHeadsetMic;
             Persist();
             RefreshRoute();
             Banner = value ? "" : AudioRoutes.HeadsetMicWarning;
@@ -184,7 +184,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             return;
         }
 
-        Banner = recordRoute == AudioRoute.WearableMic ? AudioRoutes.HeadsetMicWarning : "";
+        Banner = recordRoute == AudioRoute.BluetoothHeadsetMic ? AudioRoutes.HeadsetMicWarning : "";
 
         try
         {
