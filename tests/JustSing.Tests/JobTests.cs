@@ -37,7 +37,7 @@ public class JobTests
         var part = Assert.Single(vm.Parts);
         Assert.Equal(9600, vm.Studio.LoadedSamples(part.Id).Length);
 
-        var shell = Assert.IsType<AppShell>(OpenWindow().Page);
+        var shell = Assert.IsType<AppShell>(OpenWindow(app.Services).Page);
         var studio = shell.CurrentItem.CurrentItem.CurrentItem.ContentTemplate.CreateContent();
         Assert.Same(vm, Assert.IsType<StudioPage>(studio).BindingContext);
     }

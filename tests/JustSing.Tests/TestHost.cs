@@ -59,10 +59,10 @@ internal static class TestHost
         IPlatformApplication.Current = new TestPlatformApplication(
             services ?? new ServiceCollection().AddSingleton(vm).BuildServiceProvider());
 
-    /// <summary>Creates the App and its window, as the platform does at start.</summary>
-    public static Window OpenWindow()
+    /// <summary>Creates the App (from MauiProgram's services when given) and its window, as the platform does at start.</summary>
+    public static Window OpenWindow(IServiceProvider? services = null)
     {
-        var app = new App();
+        var app = services?.GetRequiredService<IApplication>() ?? new App();
         return (Window)((IApplication)app).CreateWindow(null);
     }
 
