@@ -28,7 +28,7 @@ public class JobTests
         first.Persist();
 
         var app = MauiProgram.CreateMauiApp();
-        Serve(null!, app.Services);
+        Serve(app.Services);
         var vm = app.Services.GetRequiredService<StudioViewModel>();
         Assert.Equal("Kept", vm.SongName);
         Assert.Equal(90, vm.Bpm);

@@ -55,9 +55,9 @@ internal static class TestHost
     public static float[] Level(int samples, float value) => Enumerable.Repeat(value, samples).ToArray();
 
     /// <summary>Makes the view model the app's service, as the pages look it up.</summary>
-    public static void Serve(StudioViewModel vm, IServiceProvider? services = null) =>
-        IPlatformApplication.Current = new TestPlatformApplication(
-            services ?? new ServiceCollection().AddSingleton(vm).BuildServiceProvider());
+    public static void Serve(StudioViewModel vm) => Serve(new ServiceCollection().AddSingleton(vm).BuildServiceProvider());
+
+    public static void Serve(IServiceProvider services) => IPlatformApplication.Current = new TestPlatformApplication(services);
 
     /// <summary>Creates the App (from MauiProgram's services when given) and its window, as the platform does at start.</summary>
     public static Window OpenWindow(IServiceProvider? services = null)
