@@ -80,15 +80,15 @@ public sealed class PlatformAudioIO : IAudioIO
         // Pre-fills the buffer so output does not open on an empty buffer.
         PumpPlayback();
 
-        _out = new WaveOutEvent { DesiredLatency = 80 };
+        var output = _out = new WaveOutEvent { DesiredLatency = 80 };
         // This handler also fires when Stop halts output, so onEnded runs on a manual stop as
-        // well.
-        _out.PlaybackStopped += (_, _) => { _busy = false; _onEnded?.Invoke(); };
+        // well; a stop that arrives once another session's output has started is ignored.
+        _out.PlaybackStopped += (_, _) => { if (_out != null && _out != output) return; _busy = false; _onEnded?.Invoke(); };
         _out.Init(_playBuffer);
         _out.Play();
 
         // NAudio wave providers are pull-based; pump PCM on a background thread so the UI stays responsive.
-        _ = Task.Run(PlayPumpLoop);
+        _ = Task.Run(() => PlayPumpLoop(output));
     }
 
     private float[] _playback = Array.Empty<float>();
@@ -98,9 +98,10 @@ public sealed class PlatformAudioIO : IAudioIO
     private volatile bool _busy;
     public bool IsBusy => _busy;
 
-    private void PlayPumpLoop()
+    private void PlayPumpLoop(WaveOutEvent output)
     {
-        while (_busy && _out != null)
+        // Each loop pumps for its own output only, so a restart never leaves two loops running.
+        while (_busy && _out == output)
         {
             PumpPlayback();
             Thread.Sleep(15);
@@ -111,7 +112,7 @@ public sealed class PlatformAudioIO : IAudioIO
     {
         Stop();
         _onPeak = onPeak;
-        _capture.Clear();
+        lock (_capture) _capture.Clear();
         _playback = cueStereo;
         _playbackCursor = 0;
         _busy = true;
@@ -123,7 +124,8 @@ public sealed class PlatformAudioIO : IAudioIO
             var n = e.BytesRecorded / 2;
             var pcm = new short[n];
             Buffer.BlockCopy(e.Buffer, 0, pcm, 0, n * 2);
-            PcmConvert.ShortsToFloat(pcm, n, _capture);
+            // Locked against Stop, which copies and clears the capture on another thread.
+            lock (_capture) PcmConvert.ShortsToFloat(pcm, n, _capture);
             InputPeak = PcmConvert.Peak(pcm, n);
             _onPeak?.Invoke(InputPeak);
         };
@@ -136,10 +138,10 @@ public sealed class PlatformAudioIO : IAudioIO
             BufferDuration = TimeSpan.FromSeconds(4)
         };
         PumpPlayback();
-        _out = new WaveOutEvent { DesiredLatency = 70 };
+        var output = _out = new WaveOutEvent { DesiredLatency = 70 };
         _out.Init(_playBuffer);
         _out.Play();
-        _ = Task.Run(PlayPumpLoop);
+        _ = Task.Run(() => PlayPumpLoop(output));
     }
 
     /// <summary>
@@ -156,16 +158,18 @@ public sealed class PlatformAudioIO : IAudioIO
         _out?.Dispose();
         _out = null;
         _playBuffer = null;
-        var captured = _capture.ToArray();
-        _capture.Clear();
+        float[] captured;
+        lock (_capture) { captured = _capture.ToArray(); _capture.Clear(); }
         InputPeak = 0f;
         return captured;
     }
 
     private void PumpPlayback()
     {
-        if (_playBuffer == null) return;
-        var free = _playBuffer.BufferLength - _playBuffer.BufferedBytes;
+        // Read once, since Stop may clear the field while the pump thread is in here.
+        var buffer = _playBuffer;
+        if (buffer == null) return;
+        var free = buffer.BufferLength - buffer.BufferedBytes;
         // Skips writing until at least 4096 bytes are free.
         if (free < 4096) return;
         var remaining = _playback.Length - _playbackCursor;
@@ -176,7 +180,7 @@ public sealed class PlatformAudioIO : IAudioIO
         {
             // During overdub, output keeps running past the cue's end until Stop, so recording
             // continues.
-            if (_playBuffer.BufferedBytes == 0 && _in == null)
+            if (buffer.BufferedBytes == 0 && _in == null)
             {
                 try { _out?.Stop(); } catch { }
             }
@@ -189,7 +193,7 @@ public sealed class PlatformAudioIO : IAudioIO
         var pcm = PcmConvert.StereoFloatToInt16(chunk);
         var bytes = new byte[pcm.Length * 2];
         Buffer.BlockCopy(pcm, 0, bytes, 0, bytes.Length);
-        _playBuffer.AddSamples(bytes, 0, bytes.Length);
+        buffer.AddSamples(bytes, 0, bytes.Length);
     }
 
     public void Dispose() => Stop();

@@ -15,9 +15,11 @@ public static class Mixer
     public static float SoftClip(float x)
     {
         if (float.IsNaN(x) || float.IsInfinity(x)) return 0f;
-        // Values inside [-1, 1] pass unchanged; only overshoot is bent by tanh, so quiet mixes are
-        // bit-identical.
-        if (x > 1f || x < -1f) return MathF.Tanh(x);
+        // Values inside [-0.9, 0.9] pass unchanged, so quiet mixes are bit-identical; beyond that
+        // tanh bends the rest smoothly into the last tenth of full scale, so louder never comes
+        // out quieter.
+        const float knee = 0.9f;
+        if (x > knee || x < -knee) return MathF.CopySign(knee + (1f - knee) * MathF.Tanh((MathF.Abs(x) - knee) / (1f - knee)), x);
         return x;
     }
 

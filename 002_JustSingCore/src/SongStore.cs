@@ -43,7 +43,9 @@ public static class SongStore
             WavFile.WriteMono16(Path.Combine(audioDir, Path.GetFileName(part.FileName)), samples, studio.SampleRate);
         }
 
-        // song.json is written after the WAVs, so it names only files that were just saved.
+        // song.json is written after the WAVs, so it names only files that were just saved, and
+        // records the rate they were written at.
+        studio.Song.SampleRate = studio.SampleRate;
         File.WriteAllText(Path.Combine(folder, "song.json"), JsonSerializer.Serialize(studio.Song, JsonOptions));
     }
 

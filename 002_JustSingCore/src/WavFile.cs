@@ -6,7 +6,7 @@ public static class WavFile
 {
     public static void WriteMono16(string path, float[] samples, int sampleRate)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
         using var fs = File.Create(path);
         WriteMono16(fs, samples, sampleRate);
     }
@@ -46,7 +46,7 @@ public static class WavFile
 
     public static void WriteStereo16(string path, float[] interleaved, int sampleRate)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
         using var fs = File.Create(path);
 
         // An odd trailing float with no partner is dropped; only whole frames are written.
@@ -103,8 +103,9 @@ public static class WavFile
                 r.ReadInt32();
                 r.ReadInt16();
                 bits = r.ReadInt16();
-                // Extended fmt chunks carry extra bytes past the 16 read here; those are skipped.
-                if (size > 16) r.ReadBytes(size - 16);
+                // Extended fmt chunks carry extra bytes past the 16 read here; those are skipped,
+                // with the pad byte that follows an odd-sized chunk.
+                if (size > 16) r.ReadBytes(size - 16 + (size & 1));
             }
             else if (id == "data")
             {
@@ -114,7 +115,8 @@ public static class WavFile
             }
             else
             {
-                r.ReadBytes(size);
+                // Chunks are padded to an even size; the pad byte is not counted in size.
+                r.ReadBytes(size + (size & 1));
             }
         }
 

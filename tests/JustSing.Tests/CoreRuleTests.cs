@@ -26,9 +26,14 @@ public class CoreRuleTests
         Assert.Empty(Mixer.Mix([Clip(0.8f, mute: true)], Rate));
         Assert.Empty(Mixer.Mix([Clip(0.8f, -10)], Rate));
 
-        Assert.Equal(MathF.Tanh(1.5f), Mixer.Mix([Clip(3f)], Rate)[0]);
+        Assert.Equal(Mixer.SoftClip(1.5f), Mixer.Mix([Clip(3f)], Rate)[0]);
+        // Past the knee the curve keeps rising toward full scale: just over one is no quieter than one.
+        Assert.Equal(0.9f, Mixer.SoftClip(0.9f));
+        Assert.True(Mixer.SoftClip(1.01f) > Mixer.SoftClip(1f) && Mixer.SoftClip(1f) > 0.9f);
+        Assert.InRange(Mixer.SoftClip(5f), Mixer.SoftClip(1.01f), 1f);
+        Assert.Equal(-Mixer.SoftClip(1.01f), Mixer.SoftClip(-1.01f));
         Assert.Equal(0f, Mixer.SoftClip(float.NaN));
-        Assert.Equal([0.5f, 0.5f, 1f], Mixer.Overlay([0.5f], [0f, 0.25f, 0.5f], 2f));
+        Assert.Equal([0.5f, 0.5f, 0.8f], Mixer.Overlay([0.5f], [0f, 0.25f, 0.4f], 2f));
     }
 
     [Fact]
@@ -148,12 +153,12 @@ public class CoreRuleTests
         WavFile.WriteStereo16(stereo, [0.5f, 0.25f, -0.5f, 0f, 1f], 44_100);
         Assert.Equal([0.375f, -0.25f], WavFile.ReadMono16(stereo, out _).Select(v => MathF.Round(v, 3)));
 
-        // An 8-bit file with a chunk before fmt.
+        // An 8-bit file with an odd-sized chunk, and its pad byte, before fmt.
         var odd = Path.Combine(dir, "odd.wav");
         using (var w = new BinaryWriter(File.Create(odd)))
         {
             w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(0); w.Write(Encoding.ASCII.GetBytes("WAVE"));
-            w.Write(Encoding.ASCII.GetBytes("LIST")); w.Write(2); w.Write((short)0);
+            w.Write(Encoding.ASCII.GetBytes("LIST")); w.Write(3); w.Write(0);
             w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)1);
             w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
             w.Write(Encoding.ASCII.GetBytes("data")); w.Write(2); w.Write(new byte[] { 128, 192 });
@@ -169,7 +174,7 @@ public class CoreRuleTests
     public void SongStore_SavesListsAndLoads_SkippingWhatIsBroken()
     {
         var root = TempDir();
-        var studio = new StudioController();
+        var studio = new StudioController { SampleRate = 22_050 };
         studio.NewSong("  Duet ", 500);
         var kept = studio.KeepTake([0.5f, -0.5f]);
         var missing = studio.KeepTake([0.25f]);
@@ -189,6 +194,8 @@ public class CoreRuleTests
         var loaded = SongStore.Load(Path.Combine(root, "Duet"));
         Assert.Equal("Duet", loaded.Song.Name);
         Assert.Equal(240, loaded.Song.Bpm);
+        // The song records the rate its WAVs were written at.
+        Assert.Equal(22_050, loaded.SampleRate);
         Assert.Equal(0.5f, loaded.Song.Parts[0].Volume);
         Assert.Equal([0.5f, -0.5f], loaded.LoadedSamples(kept.Id).Select(v => MathF.Round(v, 3)));
         Assert.Empty(loaded.LoadedSamples(missing.Id));

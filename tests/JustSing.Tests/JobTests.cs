@@ -40,6 +40,14 @@ public class JobTests
         var shell = Assert.IsType<AppShell>(OpenWindow(app.Services).Page);
         var studio = shell.CurrentItem.CurrentItem.CurrentItem.ContentTemplate.CreateContent();
         Assert.Same(vm, Assert.IsType<StudioPage>(studio).BindingContext);
+
+        // An unreadable last song is reported, and left as it is on disk.
+        var songFile = Path.Combine(vm.Settings.LastSongFolder!, "song.json");
+        File.WriteAllText(songFile, "{ nope");
+        var reopened = new StudioViewModel(audio, new AppPaths());
+        Assert.StartsWith("Could not open the last song", reopened.Status);
+        reopened.Bpm = 100;
+        Assert.Equal("{ nope", File.ReadAllText(songFile));
     }
 
     [Fact]

@@ -46,8 +46,6 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             && File.Exists(Path.Combine(_settings.LastSongFolder, "song.json")))
             _paths.CurrentSongFolder = _settings.LastSongFolder;
 
-        TryLoadCurrent();
-
         // Record stays enabled while recording because the same button acts as Stop.
         RecordCommand = new Command(async () => await RecordOrStopAsync(), () => !_busy || IsRecording);
         PlayCommand = new Command(async () => await PlayOrStopAsync(), () => HasParts && !IsRecording);
@@ -59,6 +57,9 @@ public sealed class StudioViewModel : INotifyPropertyChanged
         SaveCommand = new Command(async () => await SaveSongAsync());
         LoadCommand = new Command(async () => await Shell.Current.GoToAsync("LoadSongPage"));
         SettingsCommand = new Command(async () => await Shell.Current.GoToAsync("SettingsPage"));
+
+        // Loaded once the commands exist, since loading refreshes their CanExecute.
+        TryLoadCurrent();
     }
 
     public StudioController Studio => _studio;
@@ -305,8 +306,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
         // Persist writes the song into the new folder; nothing is copied or moved by hand.
         _paths.CurrentSongFolder = dest;
         _settings.LastSongFolder = dest;
-        Persist();
-        Status = "Saved “" + SongName + "”.";
+        Status = Persist() ? "Saved “" + SongName + "”." : "Could not save “" + SongName + "”.";
     }
 
     public void DeletePart(string id)
@@ -348,15 +348,17 @@ public sealed class StudioViewModel : INotifyPropertyChanged
         RaiseTransport();
     }
 
-    public void Persist()
+    public bool Persist()
     {
-        // Song save errors are swallowed so UI changes never fail; settings save errors still
-        // propagate.
-        try { SongStore.Save(_studio, _paths.CurrentSongFolder); } catch { }
+        // Song save errors are swallowed so UI changes never fail, and reported through the result
+        // for Save; settings save errors still propagate.
+        var saved = true;
+        try { SongStore.Save(_studio, _paths.CurrentSongFolder); } catch { saved = false; }
         _settings.LastSongFolder = _paths.CurrentSongFolder;
         _settings.Save(_paths.SettingsFile);
         OnChanged(nameof(Bpm));
         OnChanged(nameof(BpmLabel));
+        return saved;
     }
 
     // --- Tap delay (20 clicks) ---
@@ -429,8 +431,8 @@ public sealed class StudioViewModel : INotifyPropertyChanged
         _audio.Stop();
         _tapClock = null;
 
-        // The stored delay is never negative: a clamped -30 becomes 30.
-        var finalMs = Math.Abs(OffsetMath.ClampMs(delayMs));
+        // The stored delay is never negative: a clamped -30 becomes 0.
+        var finalMs = Math.Max(0, OffsetMath.ClampMs(delayMs));
         // Saved per route, so each headphone or mic route keeps its own delay.
         _settings.SetLatency(CurrentRoute, finalMs);
         _studio.LatencyMs = finalMs;
@@ -569,7 +571,13 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             foreach (var p in loaded.Song.Parts) _studio.AttachSamples(p.Id, loaded.LoadedSamples(p.Id));
             ReloadParts();
         }
-        catch { }
+        catch (Exception ex)
+        {
+            // The unreadable song is left on disk: the studio moves to a scratch folder of its own,
+            // so Persist can't write over it.
+            _paths.CurrentSongFolder = Path.Combine(_paths.Songs, "_session-" + _studio.Song.Id);
+            Status = "Could not open the last song: " + ex.Message;
+        }
     }
 
     /// <summary>
