@@ -15,7 +15,7 @@ public static class CountIn
     /// beats.
     /// </summary>
     public static int BeatsForMinutes(double minutes, int bpm) =>
-        Math.Max(4, (int)Math.Ceiling(minutes * Tempo.ClampBpm(bpm)));
+        Math.Max(Clicks, (int)Math.Ceiling(minutes * Tempo.ClampBpm(bpm)));
 
     public static float[] Render(int sampleRate, int bpm = DefaultBpm, int beats = Clicks)
     {

@@ -1,3 +1,4 @@
+using JustSing.Core;
 using JustSing.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
@@ -51,7 +52,7 @@ public partial class TimingPage : ContentPage
         if (part == null) return;
         // Clamp matches the slider's -400..400 range, so repeated nudges stop at the ends instead
         // of drifting past them.
-        var ms = Math.Clamp(part.OffsetMs + delta, -400, 400);
+        var ms = Math.Clamp(part.OffsetMs + delta, AudioFormat.MinOffsetMs, AudioFormat.MaxOffsetMs);
         // Suppressed so the slider's change event does not apply the offset a second time;
         // ApplyTiming runs once below.
         _suppress = true;

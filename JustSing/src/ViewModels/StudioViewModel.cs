@@ -129,12 +129,12 @@ public sealed class StudioViewModel : INotifyPropertyChanged
 
     public bool IsReviewing { get => _isReviewing; set { _isReviewing = value; OnChanged(); } }
     public bool HasParts => Parts.Count > 0;
-    public bool CanAddPart => Parts.Count < 12;
+    public bool CanAddPart => Parts.Count < AudioFormat.MaxParts;
     public bool IsRecording => _studio.State == StudioState.Recording;
     public bool IsPlaying => _studio.State == StudioState.Playing;
     public string RecordLabel => IsRecording ? "Stop" : (Parts.Count == 0 ? "Record" : "Record next");
     public string PlayLabel => IsPlaying ? "Stop" : "Play";
-    public string PositionLabel => $"{Parts.Count} / {12} parts";
+    public string PositionLabel => $"{Parts.Count} / {AudioFormat.MaxParts} parts";
 
     public float InputPeak { get => _inputPeak; set { _inputPeak = value; OnChanged(); OnChanged(nameof(MeterWidth)); } }
     /// <summary>
@@ -199,7 +199,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             Status = Parts.Count == 0 ? "Sing. Tap Stop when you’re done." : "Sing along. Tap Stop when you’re done.";
             // Peak updates are posted to the main thread because InputPeak raises binding
             // notifications.
-            _audio.StartOverdub(cue, 48000, peak =>
+            _audio.StartOverdub(cue, AudioFormat.SampleRate, peak =>
                 MainThread.BeginInvokeOnMainThread(() => InputPeak = peak));
         }
         catch (Exception ex)
@@ -225,7 +225,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             RaiseTransport();
             Status = "Playing all parts.";
             // start playback and return immediately so the stop button stays responsive
-            _audio.StartPlayback(mix, 48000, () =>
+            _audio.StartPlayback(mix, AudioFormat.SampleRate, () =>
                 MainThread.BeginInvokeOnMainThread(() => { _studio.State = StudioState.Idle; Status = "Ready."; RaiseTransport(); }));
         }
         catch (Exception ex) { Status = "Playback failed: " + ex.Message; _studio.State = StudioState.Idle; RaiseTransport(); }
@@ -247,7 +247,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             var path = Path.Combine(_paths.Exports, safe + ".mp3");
 
             // Encoding runs off the UI thread so the "Mixing…" status can show.
-            await Task.Run(() => Mp3Encoder.EncodeStereoToFile(path, mix, 48000));
+            await Task.Run(() => Mp3Encoder.EncodeStereoToFile(path, mix, AudioFormat.SampleRate));
 
             var shareFile = path;
             // Files under 64 bytes count as empty; a .wav at the same path is accepted instead of
@@ -377,11 +377,11 @@ public sealed class StudioViewModel : INotifyPropertyChanged
         // Any running audio is stopped before the clock starts so tap times line up with the
         // preview.
         _audio.Stop();
-        var preview = Mixer.MonoToStereo(CountIn.Render(48000, Bpm, 20));
+        var preview = Mixer.MonoToStereo(CountIn.Render(AudioFormat.SampleRate, Bpm, TapCalibrator.MaxClicks));
         _tapClock = Stopwatch.StartNew();
         TapStatus = "Twenty clicks. Start tapping whenever you're ready — we'll use your last ten taps.";
         OnChanged(nameof(TapStatus));
-        _audio.StartPlayback(preview, 48000, () =>
+        _audio.StartPlayback(preview, AudioFormat.SampleRate, () =>
             MainThread.BeginInvokeOnMainThread(FinishTapDelayAtCap));
     }
 
@@ -391,7 +391,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
         if (!_tapActive || _tapClock is null) return;
         var offset = TapCalibrator.OffsetFromTap((int)_tapClock.ElapsedMilliseconds, Bpm);
         _tapOffsets.Add(offset);
-        TapStatus = _tapOffsets.Count < 10
+        TapStatus = _tapOffsets.Count < TapCalibrator.LastTaps
             ? $"Taps: {_tapOffsets.Count}. Keep going until the clicks stop."
             : $"Taps: {_tapOffsets.Count}. Keep tapping with the beat.";
         OnChanged(nameof(TapStatus));
@@ -454,10 +454,10 @@ public sealed class StudioViewModel : INotifyPropertyChanged
     private float[] BuildCue()
     {
         // 4-beat click lead-in, then the cue mix if any parts exist
-        var lead = Mixer.MonoToStereo(CountIn.Render(48000, Bpm, 4));
+        var lead = Mixer.MonoToStereo(CountIn.Render(AudioFormat.SampleRate, Bpm, CountIn.Clicks));
         // With no parts yet, 96000 silent samples follow the lead-in.
         var cue = Parts.Count == 0
-            ? new float[48000 * 2]
+            ? new float[AudioFormat.SampleRate * 2]
             : _studio.BuildCueMix();
         var mix = Mixer.Concat(lead, cue);
         if (_studio.MetronomeDuringTake)
@@ -465,7 +465,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
             // Clicks cover eight minutes of beats at the current tempo and are mixed in at 0.35
             // gain.
             var beats = CountIn.BeatsForMinutes(8, Bpm);
-            var clicks = Mixer.MonoToStereo(CountIn.Render(48000, Bpm, beats));
+            var clicks = Mixer.MonoToStereo(CountIn.Render(AudioFormat.SampleRate, Bpm, beats));
             mix = Mixer.Overlay(mix, clicks, 0.35f);
         }
         return mix;
@@ -479,9 +479,9 @@ public sealed class StudioViewModel : INotifyPropertyChanged
 
         // The lead-in length from CountIn.DurationMs is cut from the start so the take begins at
         // the first sung beat.
-        var trimmed = TakeMath.TrimCountIn(raw, 48000, CountIn.DurationMs(Bpm));
+        var trimmed = TakeMath.TrimCountIn(raw, AudioFormat.SampleRate, CountIn.DurationMs(Bpm));
         // Takes shorter than 4800 samples (48000 / 10) after trimming are dropped without review.
-        if (trimmed.Length < 48000 / 10)
+        if (trimmed.Length < AudioFormat.SampleRate / 10)
         {
             _studio.State = StudioState.Idle;
             Status = "That take was too short. Try again.";
