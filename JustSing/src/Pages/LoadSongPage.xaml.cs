@@ -30,11 +30,10 @@ public partial class LoadSongPage : ContentPage
 
         foreach (var song in songs)
         {
-            var captured = song;
-            var button = new Button { Text = captured.Name + "  ·  " + captured.Detail, HorizontalOptions = LayoutOptions.Fill };
+            var button = new Button { Text = song.Name + "  ·  " + song.Detail, HorizontalOptions = LayoutOptions.Fill };
             button.Clicked += async (_, _) =>
             {
-                vm.LoadFromFolder(captured.Folder);
+                vm.LoadFromFolder(song.Folder);
                 // Load first, then pop back to the previous screen.
                 await Shell.Current.GoToAsync("..");
             };

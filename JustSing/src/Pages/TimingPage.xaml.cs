@@ -7,14 +7,13 @@ namespace JustSing.Pages;
 
 public partial class TimingPage : ContentPage
 {
-    private JustSing.ViewModels.StudioViewModel? _vm;
+    private StudioViewModel? _vm;
     private bool _suppress;
 
     public TimingPage()
     {
         InitializeComponent();
-        _vm = Microsoft.Maui.IPlatformApplication.Current?.Services
-            .GetService(typeof(JustSing.ViewModels.StudioViewModel)) as JustSing.ViewModels.StudioViewModel;
+        _vm = IPlatformApplication.Current?.Services.GetService<StudioViewModel>();
     }
 
     protected override void OnAppearing()

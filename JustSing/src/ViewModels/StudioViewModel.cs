@@ -157,8 +157,7 @@ public sealed class StudioViewModel : INotifyPropertyChanged
 
     public void RefreshRoute()
     {
-        var route = CurrentRoute;
-        _studio.LatencyMs = _settings.LatencyFor(route);
+        _studio.LatencyMs = _settings.LatencyFor(CurrentRoute);
         OnChanged(nameof(RouteLabel));
         OnChanged(nameof(CurrentRoute));
     }
