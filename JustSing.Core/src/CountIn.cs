@@ -20,21 +20,20 @@ public static class CountIn
     public static float[] Render(int sampleRate, int bpm = DefaultBpm, int beats = Clicks)
     {
         beats = Math.Max(1, beats);
-        var b = Tempo.ClampBpm(bpm);
-        var beatMs = 60_000.0 / b;
+        var beatMs = 60_000.0 / Tempo.ClampBpm(bpm);
         // The buffer length is rounded in whole ms, so the last click can be cut short when beats
         // sit close to the end.
         var totalMs = (int)Math.Round(beats * beatMs);
-        var out_ = new float[OffsetMath.SamplesFor(totalMs, sampleRate)];
+        var buffer = new float[OffsetMath.SamplesFor(totalMs, sampleRate)];
 
         for (var beat = 0; beat < beats; beat++)
         {
             var at = OffsetMath.SamplesFor((int)Math.Round(beat * beatMs), sampleRate);
             // Every fourth beat, starting with the first, is accented at 0.9 against 0.55.
-            RenderClick(out_, at, sampleRate, accent: beat % 4 == 0);
+            RenderClick(buffer, at, sampleRate, accent: beat % 4 == 0);
         }
 
-        return out_;
+        return buffer;
     }
 
     public static void RenderClick(float[] dest, int at, int sampleRate, bool accent)

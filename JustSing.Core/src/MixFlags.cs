@@ -14,8 +14,8 @@ public sealed class MixFlags
     public void ToggleSolo(IList<Part> parts, string id)
     {
         // Throws when the id is not in the list.
-        var first = parts.First(p => p.Id == id);
-        if (first.IsSolo)
+        var part = parts.First(p => p.Id == id);
+        if (part.IsSolo)
         {
             RestoreAfterSolo(parts);
             return;
@@ -35,29 +35,29 @@ public sealed class MixFlags
 
     public void ToggleMute(IList<Part> parts, string id)
     {
-        var first = parts.First(p => p.Id == id);
+        var part = parts.First(p => p.Id == id);
         var anySolo = parts.Any(p => p.IsSolo);
 
         // Unmuting a part while something is soloed ends the solo entirely and discards the saved
         // mutes, so the other parts keep their forced mutes.
-        if (anySolo && first.IsMuted)
+        if (anySolo && part.IsMuted)
         {
             foreach (var p in parts) p.IsSolo = false;
-            first.IsMuted = false;
+            part.IsMuted = false;
             _mutesBeforeSolo = null;
             return;
         }
 
         // Muting the soloed part restores the pre-solo mutes first and then mutes that part on
         // top.
-        if (anySolo && first.IsSolo)
+        if (anySolo && part.IsSolo)
         {
             RestoreAfterSolo(parts);
-            first.IsMuted = true;
+            part.IsMuted = true;
             return;
         }
 
-        first.IsMuted = !first.IsMuted;
+        part.IsMuted = !part.IsMuted;
     }
 
     private void RestoreAfterSolo(IList<Part> parts)

@@ -11,16 +11,16 @@ internal static class WindowsMp3
         var format = new WaveFormat(sampleRate, 16, 2);
         using var writer = new LameMP3FileWriter(path, format, LAMEPreset.STANDARD, null);
         // Two bytes per 16-bit sample.
-        var shorts = new byte[stereo.Length * 2];
+        var bytes = new byte[stereo.Length * 2];
         for (var i = 0; i < stereo.Length; i++)
         {
             // Out-of-range samples are clipped before scaling, so 1.5 becomes 32767 rather than
             // wrapping around.
             var s = (short)Math.Round(Math.Clamp(stereo[i], -1f, 1f) * short.MaxValue);
             // Little-endian order, low byte first, as 16-bit PCM expects.
-            shorts[i * 2] = (byte)(s & 0xff);
-            shorts[i * 2 + 1] = (byte)((s >> 8) & 0xff);
+            bytes[i * 2] = (byte)(s & 0xff);
+            bytes[i * 2 + 1] = (byte)((s >> 8) & 0xff);
         }
-        writer.Write(shorts, 0, shorts.Length);
+        writer.Write(bytes, 0, bytes.Length);
     }
 }
