@@ -9,7 +9,7 @@ public sealed class AppSettings
     public Dictionary<string, int> LatencyByRoute { get; set; } = new();
     public HashSet<string> CalibratedRoutes { get; set; } = new();
     public bool MetronomeDuringTake { get; set; }
-    public int DefaultBpm { get; set; } = 120;
+    public int DefaultBpm { get; set; } = Tempo.DefaultBpm;
     public string? LastSongFolder { get; set; }
 
     public int LatencyFor(AudioRoute route)

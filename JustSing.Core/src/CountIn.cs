@@ -4,7 +4,7 @@ public static class CountIn
 {
     public const int Clicks = 4;
 
-    public const int DefaultBpm = 120;
+    public const int DefaultBpm = Tempo.DefaultBpm;
 
     /// Four beats at the given tempo (≈2s at 120 BPM).
     public static int DurationMs(int bpm = DefaultBpm) =>
