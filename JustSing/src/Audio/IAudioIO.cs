@@ -15,7 +15,7 @@ public interface IAudioIO : IDisposable
     void StartOverdub(float[] cueStereo, int sampleRate, Action<float> onPeak);
 
     /// <summary>
-    /// Returns the captured stereo samples.
+    /// Returns the captured mono samples.
     /// </summary>
     float[] Stop();
     float InputPeak { get; }
