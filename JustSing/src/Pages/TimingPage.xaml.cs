@@ -51,7 +51,7 @@ public partial class TimingPage : ContentPage
         if (part == null) return;
         // Clamp matches the slider's -400..400 range, so repeated nudges stop at the ends instead
         // of drifting past them.
-        var ms = Math.Clamp(part.OffsetMs + delta, AudioFormat.MinOffsetMs, AudioFormat.MaxOffsetMs);
+        var ms = OffsetMath.ClampMs(part.OffsetMs + delta);
         // Suppressed so the slider's change event does not apply the offset a second time;
         // ApplyTiming runs once below.
         _suppress = true;
